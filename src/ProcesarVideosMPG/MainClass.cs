@@ -4,7 +4,6 @@ using System.Threading;
 using libHashingMono;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using libDBconnQuasario;
 using System.Diagnostics;
 using System.Data;
 using ProcesarVideosMPG;
