@@ -38,6 +38,17 @@ namespace ProcesarVideosMPG.Tests
             }
         }
 
+        public static object Escalar(string sql)
+        {
+            using (var conn = new MySql.Data.MySqlClient.MySqlConnection("server=db.example;User Id=sa;password=<password>;database=dbphash"))
+            {
+                conn.Open();
+                return new MySql.Data.MySqlClient.MySqlCommand(sql, conn).ExecuteScalar();
+            }
+        }
+
+        public static long Cuenta(string sql) => Convert.ToInt64(Escalar(sql));
+
         public static void Ffmpeg(string argumentos) => Ejecutar("ffmpeg", "-y -loglevel error " + argumentos);
     }
 }
