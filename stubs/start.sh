@@ -1,6 +1,8 @@
 #!/usr/bin/env bash
 # Arranca, si no corren ya, lo que el programa y las pruebas necesitan en esta maquina (como root):
-# los nombres de host del codigo apuntados a 127.0.0.1 y MariaDB con la base dbphash.
+# los nombres de host del codigo apuntados a 127.0.0.1, MariaDB con la base dbphash, el S3 local
+# (s3rver) y los servicios HTTP de servicios.py. Luego corre, con el entorno del aws CLI, el comando
+# que se le pase: bash stubs/start.sh dotnet test
 set -euo pipefail
 aqui="$(cd "$(dirname "$0")" && pwd)"
 raiz="$(dirname "$aqui")"
@@ -18,3 +20,22 @@ mysql < "$raiz/src/libHashingMono/dbphash.sql"
 mysql -e "CREATE USER IF NOT EXISTS 'sa'@'%' IDENTIFIED BY '<password>';
   CREATE USER IF NOT EXISTS 'sa'@'localhost' IDENTIFIED BY '<password>';
   GRANT ALL ON dbphash.* TO 'sa'@'%'; GRANT ALL ON dbphash.* TO 'sa'@'localhost';"
+
+export AWS_ENDPOINT_URL=http://127.0.0.1:4568 AWS_ACCESS_KEY_ID=S3RVER AWS_SECRET_ACCESS_KEY=S3RVER AWS_DEFAULT_REGION=us-east-1
+datos=/var/lib/pvmpg-stubs
+mkdir -p "$datos/s3"
+escucha() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
+esperar() { for i in $(seq 60); do escucha "$1" && return; sleep 0.5; done; echo "no arranca el puerto $1"; exit 1; }
+
+if ! escucha 4568; then
+  [ -d "$aqui/node_modules/s3rver" ] || npm install --prefix "$aqui" --no-audit --no-fund >/dev/null
+  setsid nohup "$aqui/node_modules/.bin/s3rver" -d "$datos/s3" -a 127.0.0.1 -p 4568 -s \
+    --configure-bucket videoteca.example --configure-bucket sarv > "$datos/s3rver.log" 2>&1 &
+  esperar 4568
+fi
+if ! escucha 80; then
+  setsid nohup /usr/bin/python3 "$aqui/servicios.py" "$datos/health.log" > "$datos/servicios.log" 2>&1 &
+  esperar 80
+fi
+
+if [ $# -gt 0 ]; then exec "$@"; fi

@@ -49,6 +49,14 @@ namespace ProcesarVideosMPG.Tests
 
         public static long Cuenta(string sql) => Convert.ToInt64(Escalar(sql));
 
+        public static string Aws(string argumentos) => Ejecutar("aws", argumentos);
+
+        public static string S3Lista(string prefijo)
+        {
+            var psi = new ProcessStartInfo("aws", "s3 ls --recursive s3://" + prefijo) { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var p = Process.Start(psi)) { string s = p.StandardOutput.ReadToEnd(); p.WaitForExit(); return s; }
+        }
+
         public static void Ffmpeg(string argumentos) => Ejecutar("ffmpeg", "-y -loglevel error " + argumentos);
     }
 }
