@@ -38,4 +38,20 @@ if ! escucha 80; then
   esperar 80
 fi
 
+tls="$datos/tls"
+if [ ! -f "$tls/smtp.crt" ]; then
+  mkdir -p "$tls"
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=CA local de pruebas" \
+    -keyout "$tls/ca.key" -out "$tls/ca.crt" 2>/dev/null
+  openssl req -newkey rsa:2048 -nodes -subj "/CN=smtp.gmail.com" -keyout "$tls/smtp.key" -out "$tls/smtp.csr" 2>/dev/null
+  printf 'subjectAltName=DNS:smtp.gmail.com\n' > "$tls/ext.cnf"
+  openssl x509 -req -in "$tls/smtp.csr" -CA "$tls/ca.crt" -CAkey "$tls/ca.key" -CAcreateserial -days 3650 \
+    -extfile "$tls/ext.cnf" -out "$tls/smtp.crt" 2>/dev/null
+fi
+cert-sync --user "$tls/ca.crt" >/dev/null
+if ! escucha 587; then
+  setsid nohup /usr/bin/python3 "$aqui/correo.py" "$datos/correos" "$tls/smtp.crt" "$tls/smtp.key" > "$datos/correo.log" 2>&1 &
+  esperar 587
+fi
+
 if [ $# -gt 0 ]; then exec "$@"; fi

@@ -45,7 +45,7 @@ namespace ProcesarVideosMPG
                     // Waits before recreating so the file is created fresh after the delete, and
                     // its creation time restarts the three-day count.
                     Thread.Sleep(1000);
-                    File.Create(ArchivoLog);
+                    File.Create(ArchivoLog).Close();
                 }
             }
             catch(Exception exFile)
@@ -103,7 +103,7 @@ namespace ProcesarVideosMPG
 
             if (!File.Exists(ArchivoLog))
             {
-                File.Create(ArchivoLog);
+                File.Create(ArchivoLog).Close();
             }
 
             WriteToLog("Version 0.0.5");
@@ -157,7 +157,7 @@ namespace ProcesarVideosMPG
                 {
                     File.Delete(ArchivoLog);
                     Thread.Sleep(2000);
-                    File.Create(ArchivoLog);
+                    File.Create(ArchivoLog).Close();
                 }
             }
             catch
