@@ -42,7 +42,7 @@ namespace ProcesarVideosMPG.Tests
                 "Insert Into tbl_BaseVersiones(IDVersion,esVigente) Values (9102,1)");
             var todas = DAL_Datos.GetHuellasVersionAll(504, out error);
             Assert.Equal("", error);
-            Assert.Equal(new ulong[] { ulong.MaxValue, 5 }, todas.Where(o => o.ID == 9102).Select(o => o.Hash));
+            Assert.Equal(new ulong[] { ulong.MaxValue, 5 }, todas.Where(o => o.ID == 9102).OrderBy(o => o.IDFrame).Select(o => o.Hash));
 
             string archivo = ArchivoColor("versiones");
             double t;
