@@ -84,6 +84,9 @@ namespace ProcesarVideosMPG.Tests
             Assert.Equal(7, m.IDCanal);
             Assert.Equal(new DateTime(2024, 5, 10, 20, 15, 0).AddSeconds(m.IDFrame / 29.97), m.FechaHora);
 
+#pragma warning disable 612
+            Assert.Equal(m.IDFrame, Assert.Single(new clsMatcherV4(huellas["grabacion"], huellas["version"], idRegistro, new List<int> { 0 }, 1001, 90).get_Monitoreo_Old()).IDFrame);
+#pragma warning restore 612
             Assert.Empty(new clsMatcherV4(huellas["otra"], huellas["version"], idRegistro, new List<int> { 0 }, 1001, 90).get_Monitoreo());
         }
 
