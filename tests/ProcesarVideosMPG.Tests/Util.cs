@@ -17,7 +17,7 @@ namespace ProcesarVideosMPG.Tests
             return dir;
         }
 
-        public static string Ejecutar(string programa, string argumentos, string entrada = null)
+        public static string Ejecutar(string programa, string argumentos, string entrada = null, bool exigirExito = true)
         {
             var psi = new ProcessStartInfo(programa, argumentos)
             {
@@ -33,7 +33,7 @@ namespace ProcesarVideosMPG.Tests
                 var error = p.StandardError.ReadToEndAsync();
                 string salida = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
-                Assert.True(p.ExitCode == 0, programa + " " + argumentos + ": " + error.Result);
+                Assert.True(!exigirExito || p.ExitCode == 0, programa + " " + argumentos + ": " + error.Result);
                 return salida + error.Result;
             }
         }
@@ -51,11 +51,8 @@ namespace ProcesarVideosMPG.Tests
 
         public static string Aws(string argumentos) => Ejecutar("aws", argumentos);
 
-        public static string S3Lista(string prefijo)
-        {
-            var psi = new ProcessStartInfo("aws", "s3 ls --recursive s3://" + prefijo) { UseShellExecute = false, RedirectStandardOutput = true };
-            using (var p = Process.Start(psi)) { string s = p.StandardOutput.ReadToEnd(); p.WaitForExit(); return s; }
-        }
+        // aws s3 ls sale con 1 cuando el prefijo no tiene objetos
+        public static string S3Lista(string prefijo) => Ejecutar("aws", "s3 ls --recursive s3://" + prefijo, null, false);
 
         public static void Ffmpeg(string argumentos) => Ejecutar("ffmpeg", "-y -loglevel error " + argumentos);
     }
