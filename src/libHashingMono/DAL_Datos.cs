@@ -16,7 +16,9 @@ namespace libHashingMono
     public class DAL_Datos
     {
 
-        private static string connBase = "server=db.example;User Id=sa;password=<password>;Persist Security Info=True;database=dbphash";
+        // The connection string is the "dbphash" setting in the .config file of the program that
+        // loads this library.
+        private static string connBase = System.Configuration.ConfigurationManager.ConnectionStrings["dbphash"]?.ConnectionString;
 
 
         public DAL_Datos()
@@ -271,11 +273,12 @@ namespace libHashingMono
                     using (MySqlConnection conn = new MySqlConnection(connBase))
                     {
                         sql = "Delete From tbl_detalleversiones4 Where IDVersion=" + IDVersion + " and Cuadrante=" + Cuadrante + " and IDPais=" + IDPais + ";" +
-                            "Insert Into tbl_detalleversiones4(IDVersion,Cuadrante, IDPais, NumHuellas,TamanoFile)  Values(" + IDVersion + "," + Cuadrante + "," + IDPais + "," + data.Count + "," + fiArchivo.Length / 1E5 + ")";
+                            "Insert Into tbl_detalleversiones4(IDVersion,Cuadrante, IDPais, NumHuellas,TamanoFile)  Values(" + IDVersion + "," + Cuadrante + "," + IDPais + "," + data.Count + ",@TamanoFile)";
 
 
                         conn.Open();
                         MySqlCommand cmd = new MySqlCommand(sql, conn);
+                        cmd.Parameters.Add(new MySqlParameter("@TamanoFile", fiArchivo.Length / 1E5));
                         cmd.CommandTimeout = 3600;
                         cmd.ExecuteNonQuery();
                         conn.Close();
@@ -654,13 +657,14 @@ namespace libHashingMono
                     {
                         sql = " Delete From tbl_DetalleProgramacion4 Where IDRegistro=" + IDRegistro + " and Cuadrante=" + Cuadrante + "; " +
                             "Insert Into tbl_DetalleProgramacion4(IDRegistro,Cuadrante, IDPais, NumHuellas,TamanoFile,IDCanal, FechaHora)  Values(" +
-                            IDRegistro + "," + Cuadrante + "," + IDPais + "," + data.Count + "," + fiArchivo.Length / (1E6) + "," + objG.Canal + ",@FechaHora)";
+                            IDRegistro + "," + Cuadrante + "," + IDPais + "," + data.Count + ",@TamanoFile," + objG.Canal + ",@FechaHora)";
 
 
                         conn.Open();
                         MySqlCommand cmd = new MySqlCommand(sql, conn);
                         MySqlParameter prm1 = new MySqlParameter("@FechaHora", objG.HoraInicio);
                         cmd.Parameters.Add(prm1);
+                        cmd.Parameters.Add(new MySqlParameter("@TamanoFile", fiArchivo.Length / (1E6)));
                         cmd.CommandTimeout = 3600;
                         cmd.ExecuteNonQuery();
                         conn.Close();
@@ -928,7 +932,7 @@ namespace libHashingMono
                 string sql = "Delete From tbl_LogArchivosVideosBase where IDComputadora=@IDComputadora and Date(Stamp)=@FechaH;";
 
                 sql = sql + "Insert Into tbl_LogArchivosVideosBase(IDComputadora, IDPais, xml, TotalFiles, TotalGB, Stamp)"+
-                    "Values (@IDComputadora,"+IDPais+",@xml, "+TotalArchivos+","+TotalGB+", @Stamp)";
+                    "Values (@IDComputadora,"+IDPais+",@xml, "+TotalArchivos+",@TotalGB, @Stamp)";
 
                 using (MySqlConnection conn = new MySqlConnection(connBase))
                 {
@@ -938,7 +942,7 @@ namespace libHashingMono
                     MySqlParameter prm2 = new MySqlParameter("@IDComputadora", IDComputadora);
                     MySqlParameter prm3 = new MySqlParameter("@xml", xml);
                     MySqlParameter prm4 = new MySqlParameter("@Stamp", DateTime.Now.ToUniversalTime());
-                    
+                    cmd.Parameters.Add(new MySqlParameter("@TotalGB", TotalGB));
                     cmd.Parameters.Add(prm1);
                     cmd.Parameters.Add(prm2);
                     cmd.Parameters.Add(prm3);

@@ -49,6 +49,7 @@ namespace libHashingMono
                 System.Diagnostics.Process Process = System.Diagnostics.Process.Start(start);
 
                 Process.WaitForExit();
+                Process.Dispose();
                 Console.WriteLine("Proceso de Upload Finalizado en " + s.Elapsed.Minutes + ":" + s.Elapsed.Seconds);
 
                 Tiempo = s.Elapsed.TotalSeconds;
@@ -85,6 +86,7 @@ namespace libHashingMono
             System.Diagnostics.Process Process = System.Diagnostics.Process.Start(start);
 
             Process.WaitForExit();
+            Process.Dispose();
             Console.WriteLine("Proceso de Upload Finalizado en " + s.Elapsed.Minutes + ":" + s.Elapsed.Seconds);
 
             Tiempo = s.Elapsed.TotalSeconds;
@@ -124,6 +126,7 @@ namespace libHashingMono
             System.Diagnostics.Process Process = System.Diagnostics.Process.Start(start);
 
             Process.WaitForExit();
+            Process.Dispose();
             Console.WriteLine("Proceso de Upload Finalizado en " + s.Elapsed.Minutes + ":" + s.Elapsed.Seconds);
 
             Tiempo = s.Elapsed.TotalSeconds;

@@ -138,7 +138,7 @@ namespace libHashingMono
                         item.maxX = Convert.ToInt32(per[13]);
                         item.hasBright = Convert.ToInt32(per[14]);
                         item.dimCount = Convert.ToInt32(per[15]);
-                        item.pts = Convert.ToDouble(per[16]);
+                        item.pts = Convert.ToDouble(per[16], System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch (Exception ex)
                     {

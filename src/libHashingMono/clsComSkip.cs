@@ -52,6 +52,7 @@ namespace libHashingMono
                 P.StartInfo.Arguments = Arg;
                 P.Start();
                 P.WaitForExit();
+                P.Dispose();
 
                 string Detcete = File.ReadAllText(FileTxt);
                 Tiempo = s.Elapsed.TotalSeconds;
@@ -60,6 +61,7 @@ namespace libHashingMono
             }
             catch (Exception ex)
             {
+                Console.WriteLine("Error: " + ex.Message);
                 Tiempo = s.Elapsed.TotalSeconds;
                 return null;
             }
@@ -96,6 +98,7 @@ namespace libHashingMono
                 P.StartInfo.Arguments = Arg;
                 P.Start();
                 P.WaitForExit();
+                P.Dispose();
 
                 string Detcete = System.IO.File.ReadAllText(FileTxt);
 
@@ -168,6 +171,7 @@ namespace libHashingMono
                 P.StartInfo.Arguments = Arg;
                 P.Start();
                 P.WaitForExit();
+                P.Dispose();
 
                 string Detcete = System.IO.File.ReadAllText(FileTxt);
 

@@ -90,8 +90,8 @@ namespace libHashingMono
                 string sFileName = Path.GetFileNameWithoutExtension(Archivo);
                 Stopwatch swSegundos = new Stopwatch();
                 swSegundos.Start();
-                // The "-b:v 1200" value has no suffix, so it is read as bits per second.
-                string Parametros = " -i \"" + fiFile.FullName + "\" -ab 128k -b:v 1200 \"" + Destino + "\" ";
+                // Video at 1200 kbit/s and audio at 128 kbit/s.
+                string Parametros = " -i \"" + fiFile.FullName + "\" -ab 128k -b:v 1200k \"" + Destino + "\" ";
 
                 ProcessStartInfo p3 = new ProcessStartInfo();
                 p3.FileName = ArchivoFFMPEG;

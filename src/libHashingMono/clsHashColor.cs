@@ -143,8 +143,8 @@ namespace libHashingMono
         /// <summary>
         /// Produces up to six hashes per image: the whole frame, then regions 1 to 5. The extension
         /// check is case-sensitive, so ".JPG" returns an empty list. If an exception occurs part
-        /// way, the hashes already added come back without IDFrame and Data set, because those are
-        /// assigned only in the final loop.
+        /// way, for example on a frame smaller than the regions, the hashes already added are
+        /// dropped and the list comes back empty.
         /// </summary>
         public static List<clsHashColor> GetHashesFromFile(string ImageFileName)
         {
@@ -226,6 +226,7 @@ namespace libHashingMono
             catch (Exception ex)
             {
                 Console.WriteLine("Problema en calculo de huella Color: " + ex.Message);
+                aReturn.Clear();
             }
             return aReturn;
         }

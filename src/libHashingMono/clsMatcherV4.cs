@@ -306,11 +306,10 @@ namespace libHashingMono
                 string strTemporal = "";    //Hash de tiempo
                 double Suma = 0;            //Suma del tiempo
                 // Builds "block:average hash;" for every 30 entries, e.g. 95 entries give blocks
-                // 0, 1 and 2. The first block sums only 29 values but still divides by 30, and a
-                // trailing partial block is never emitted.
-                for (int i = 1; i < grupoALL.Count; i++)
+                // 0, 1 and 2. A trailing partial block is never emitted.
+                for (int i = 0; i < grupoALL.Count; i++)
                 {
-                    if (i % 30 == 0)
+                    if (i > 0 && i % 30 == 0)
                     {
                         strTemporal = strTemporal + "" + cont + ":" + (Suma / (double)(30)).ToString("N0") + ";";
                         cont++;

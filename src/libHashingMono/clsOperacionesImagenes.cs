@@ -23,10 +23,11 @@ namespace libHashingMono
 
             try
             {
-                // Image.FromFile keeps the file open while the returned Image lives, and this
-                // Image is never disposed here.
+                // Image.FromFile keeps the file open while the returned Image lives, so it is
+                // disposed once the resized copy is drawn.
                 imgPhoto = Image.FromFile(strImageFileName);
                 bmPhotoNormal = ReducirTamanoFromImage(imgPhoto, width, height);
+                imgPhoto.Dispose();
 
             }
             catch (Exception ex)
@@ -43,13 +44,12 @@ namespace libHashingMono
         {
             // This line is outside the try, so a missing or unreadable file throws instead of
             // returning null.
-            Bitmap bmpOri = new Bitmap(strImageFileName);
+            using (Bitmap bmpOri = new Bitmap(strImageFileName))
             try
             {
                 // Clone throws when the rectangle leaves the picture, e.g. x + width beyond Width,
                 // and that also ends as null.
-                bmpOri = bmpOri.Clone(new System.Drawing.Rectangle(x, y, width, height), System.Drawing.Imaging.PixelFormat.Undefined);
-                return bmpOri;
+                return bmpOri.Clone(new System.Drawing.Rectangle(x, y, width, height), System.Drawing.Imaging.PixelFormat.Undefined);
             }
             catch (Exception ex)
             {
@@ -61,7 +61,7 @@ namespace libHashingMono
 
         public static Bitmap CropFromCenterFromFile(string strImageFileName, int width, int height)
         {
-            Bitmap bmpOri = new Bitmap(strImageFileName);
+            using (Bitmap bmpOri = new Bitmap(strImageFileName))
             try
             {
                 // The crop is centred with integer halves: a 101x101 picture cropped to 50x50
@@ -72,8 +72,7 @@ namespace libHashingMono
                 int tay = cy - (height / 2);
                 // If the requested size is larger than the picture, tax or tay goes negative and
                 // Clone fails, giving null.
-                bmpOri = bmpOri.Clone(new System.Drawing.Rectangle(tax, tay, width, height), System.Drawing.Imaging.PixelFormat.Undefined);
-                return bmpOri;
+                return bmpOri.Clone(new System.Drawing.Rectangle(tax, tay, width, height), System.Drawing.Imaging.PixelFormat.Undefined);
             }
             catch (Exception ex)
             {
@@ -100,6 +99,7 @@ namespace libHashingMono
 
                 // The source is stretched to exactly width x height; its aspect ratio is not kept.
                 g.DrawImage(img, 0, 0, width, height);
+                g.Dispose();
 
                 return newImage;
             }
@@ -161,9 +161,9 @@ namespace libHashingMono
             // on GetPixel.
             Bitmap bmp = img as Bitmap;
 
-            int ColorR = 0;
-            int ColorB = 0;
-            int ColorG = 0;
+            long ColorR = 0;
+            long ColorB = 0;
+            long ColorG = 0;
 
             for (int x = 0; x < img.Width; x++)
             {
@@ -181,7 +181,7 @@ namespace libHashingMono
             ColorB = ColorB / sumaPixelBase;
             ColorG = ColorG / sumaPixelBase;
             // The average's alpha is always 255, whatever the source alpha was.
-            Color newtoncolor = Color.FromArgb(ColorR, ColorG, ColorB);
+            Color newtoncolor = Color.FromArgb((int)ColorR, (int)ColorG, (int)ColorB);
             return newtoncolor;
 
         }
@@ -192,9 +192,9 @@ namespace libHashingMono
         {
             int sumaPixelBase = bmp.Width * bmp.Height;
 
-            int ColorR = 0;
-            int ColorB = 0;
-            int ColorG = 0;
+            long ColorR = 0;
+            long ColorB = 0;
+            long ColorG = 0;
 
             for (int x = 0; x < bmp.Width; x++)
             {
@@ -209,7 +209,7 @@ namespace libHashingMono
             ColorR = ColorR / sumaPixelBase;
             ColorB = ColorB / sumaPixelBase;
             ColorG = ColorG / sumaPixelBase;
-            Color newtoncolor = Color.FromArgb(ColorR, ColorG, ColorB);
+            Color newtoncolor = Color.FromArgb((int)ColorR, (int)ColorG, (int)ColorB);
             return newtoncolor;
 
         }
@@ -239,8 +239,8 @@ namespace libHashingMono
         {
             try
             {
-                Bitmap bmpOri = new Bitmap(strImageFileName);
-                return Tuple.Create(bmpOri.Width, bmpOri.Height);
+                using (Bitmap bmpOri = new Bitmap(strImageFileName))
+                    return Tuple.Create(bmpOri.Width, bmpOri.Height);
             }
             catch (Exception ex)
             {

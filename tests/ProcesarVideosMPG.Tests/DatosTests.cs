@@ -124,7 +124,7 @@ namespace ProcesarVideosMPG.Tests
             Assert.Equal(123456789L, Util.Cuenta("Select TamanoArchivo From tbl_LogGrabacion Where Comentario='" + marca + "'"));
 
             Assert.Equal("OK", DAL_Datos.UpdateStatusVideoFileDirectory(marca, 504, "<a/>", 3, 1.5));
-            Assert.Equal("OK", DAL_Datos.UpdateStatusVideoFileDirectory(marca, 504, "<b/>", 4, 2.5));
+            Assert.Equal("OK", Util.ConComa(() => DAL_Datos.UpdateStatusVideoFileDirectory(marca, 504, "<b/>", 4, 2.5)));
             Assert.Equal("<b/>", Util.Escalar("Select group_concat(xml) From tbl_LogArchivosVideosBase Where IDComputadora='" + marca + "'"));
 
             Assert.Equal("OK", DAL_Datos.InsertStatusFileS3(599, marca.Substring(0, 10), 42, 0));

@@ -54,6 +54,14 @@ namespace ProcesarVideosMPG.Tests
                 Assert.Null(clsOperacionesImagenes.CropFromImage(img, 30, 30, 90, 10));
             }
 
+            // Mas de 8,4 millones de pixeles blancos: la suma de un canal no cabe en un int
+            using (var grande = new Bitmap(3000, 2900))
+            {
+                using (var g = Graphics.FromImage(grande)) g.Clear(Color.White);
+                ColorIgual(255, 255, 255, clsOperacionesImagenes.GetColorFromImage(grande));
+                ColorIgual(255, 255, 255, clsOperacionesImagenes.GetColorFromImage((Image)grande));
+            }
+
             Assert.Equal(0, clsOperacionesImagenes.CompareColors(Color.Black, Color.White));
             Assert.Equal(100, clsOperacionesImagenes.CompareColors(Color.Red, Color.FromArgb(10, 255, 0, 0)));
             Assert.Equal(80, clsOperacionesImagenes.CompareColors(Color.FromArgb(0, 0, 0), Color.FromArgb(153, 0, 0)), 6);
@@ -70,6 +78,10 @@ namespace ProcesarVideosMPG.Tests
             Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, uno.ConvertAll(o => o.ID));
             Assert.All(uno, o => { Assert.Equal(1, o.IDFrame); Assert.Equal("img_1.jpg", o.Data); });
             Assert.Empty(clsHashColorOperations.GetHashesFromFile(Path.Combine(dir, "img_9.JPG")));
+            // Un cuadro mas chico que los recortes no deja huellas a medias
+            string chico = Path.Combine(Util.Carpeta("color_chico"), "img_1.jpg");
+            Util.Ffmpeg("-f lavfi -i testsrc2=s=320x240:r=30:d=0.1 -frames:v 1 " + chico);
+            Assert.Empty(clsHashColorOperations.GetHashesFromFile(chico));
 
             string error;
             var todas = clsHashColorOperations.GetHashesFromDir(dir, out error);

@@ -77,14 +77,14 @@ namespace ProcesarVideosMPG.Tests
 
             double t;
             Assert.Equal("OK", DAL_Datos.InsertHuellasVersion4(507, 5003, archivo, out t));
-            Assert.Equal("OK", DAL_Datos.InsertHuellasVersion4(507, 5003, archivo, out t));
+            Assert.Equal("OK", Util.ConComa(() => DAL_Datos.InsertHuellasVersion4(507, 5003, archivo, out t)));
             string lista = Util.S3Lista("sarv/huellas_versiones/507/");
             foreach (string c in new[] { "0", "3", "99" })
                 Assert.Contains("huellas_versiones/507/5003_" + c + ".txt", lista);
             Assert.Equal(3, Util.Cuenta("Select Count(*) From tbl_detalleversiones4 Where IDVersion=5003 and IDPais=507 and NumHuellas=4"));
 
             var g = clsGrabacion.GetGrabacionMyth("/tmp/9_202403101200_y.ts", 507);
-            Assert.Equal("OK", DAL_Datos.InsertHuellasProgramacion4(507, g.IDRegistro, archivo, out t));
+            Assert.Equal("OK", Util.ConComa(() => DAL_Datos.InsertHuellasProgramacion4(507, g.IDRegistro, archivo, out t)));
             Assert.Contains("huellas_programacion/" + g.IDRegistro + "_99.txt", Util.S3Lista("sarv/huellas_programacion/"));
             Assert.Equal(3, Util.Cuenta("Select Count(*) From tbl_DetalleProgramacion4 Where IDCanal=9 and FechaHora='2024-03-10 12:00:00' and IDRegistro=" + g.IDRegistro));
         }

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -55,5 +57,14 @@ namespace ProcesarVideosMPG.Tests
         public static string S3Lista(string prefijo) => Ejecutar("aws", "s3 ls --recursive s3://" + prefijo, null, false);
 
         public static void Ffmpeg(string argumentos) => Ejecutar("ffmpeg", "-y -loglevel error " + argumentos);
+
+        // Corre la llamada con una cultura de coma decimal y punto de miles
+        public static T ConComa<T>(Func<T> llamada)
+        {
+            CultureInfo antes = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { return llamada(); }
+            finally { Thread.CurrentThread.CurrentCulture = antes; }
+        }
     }
 }

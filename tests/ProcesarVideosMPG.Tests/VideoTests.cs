@@ -39,7 +39,8 @@ namespace ProcesarVideosMPG.Tests
             Assert.Equal(Tuple.Create(160, 140), clsOperacionesImagenes.get_Size(Path.Combine(dir, "chico", "img_1.jpg")));
 
             Assert.Equal("OK", clsFFMPEG.ComprimirArchivoSinConvertir(video, Path.Combine(dir, "sin.mp4"), "ffmpeg", out t));
-            Assert.True(new FileInfo(Path.Combine(dir, "sin.mp4")).Length > 0);
+            // Un segundo a 1200 kbit/s, no a 1200 bit/s
+            Assert.True(new FileInfo(Path.Combine(dir, "sin.mp4")).Length > 30000);
 
             string unido = Path.Combine(dir, "unido.mp4");
             Assert.Equal("OK", clsFFMPEG.UnirImagenes(unido, Path.Combine(dir, "h264"), "img", "ffmpeg", out t, "10"));
@@ -74,6 +75,10 @@ namespace ProcesarVideosMPG.Tests
             var frames = clsFrameAnalisis.GetDetallesFromCSVFile(csv);
             int ultimo = frames.Max(o => o.frame);
             Assert.True(ultimo > 300);
+            // El PTS con punto decimal se lee igual en una cultura de coma decimal
+            string fila = Path.Combine(dir, "fila.csv");
+            File.WriteAllText(fila, "frame,brightness\n7,134,0,1,0,-1,10,230,1,0,0,0,10,310,0,0,0.233567\n");
+            Assert.Equal(0.233567, Util.ConComa(() => clsFrameAnalisis.GetDetallesFromCSVFile(fila))[0].pts);
             // Sin logo en todo el video: un solo corte largo hasta el ultimo cuadro
             var porLogo = clsComSkip.AnalisisCortesByLogoRAM(csv);
             Assert.Equal(ultimo, porLogo.Single().FrameF);
