@@ -335,9 +335,9 @@ namespace ProcesarVideosMPG
 
                 Console.WriteLine("Paso 2.5: Calculo de Tamano de Imagen");
                 Tuple<int, int> Tamano;
-                // Only this size check and the fingerprint result set Error. Failures in download,
-                // extraction, MP4, thumbnail or upload are only printed, and the caller sees them
-                // as success.
+                // Only this size check and the fingerprint result set Error. A failed download or
+                // extraction leaves no frames and fails the size check as 0x0. Failures in MP4,
+                // thumbnail or upload are only printed, and the caller sees them as success.
                 if (!esTamanoOK(rutaOutput, out Tamano))
                 {
                     Error = "Error en el proceso de las huellas de la version " + Item.IDVersion + ", el tamano no es el correcto: " + Tamano.Item1 + "x" + Tamano.Item2;
@@ -785,7 +785,7 @@ namespace ProcesarVideosMPG
                 // frames it copies index 11. With no frames the index is -1, the copy throws, and
                 // the method returns false.
                 int ThumbNo = 30;
-                if (Imagenes.Length < ThumbNo)
+                if (Imagenes.Length <= ThumbNo)
                 {
                     ThumbNo = Imagenes.Length - 1;
                 }
@@ -1228,7 +1228,8 @@ namespace ProcesarVideosMPG
         /// </summary>
         private static bool esTamanoOK(string DirectorioImagenes, out Tuple<int, int> Tamano)
         {
-            Tamano = null;
+            // With no frames the size is reported as 0x0.
+            Tamano = Tuple.Create(0, 0);
             bool esOK = false;
             string[] Archivos = Directory.GetFiles(DirectorioImagenes);
             if (Archivos.Length > 0)
@@ -1270,18 +1271,18 @@ namespace ProcesarVideosMPG
             try
             {
                 string Url = "http://health.example/UpdateStatus/ReportToLog";
-                // Values go into the query string as given. Tiempo is sent as a whole number:
+                // Text values are URL-encoded. Tiempo is sent as a whole number:
                 // Convert.ToInt32 rounds half to even, so 2.5 becomes 2 and 3.5 becomes 4.
                 var fullUrl = string.Format("{0}?Mensaje={1}&IDComputadora={2}&NombrePrograma={3}&IDPais={4}&IDCanal={5}&Metodo={6}&Tiempo={7}&FechaHoraArchivo={8}&Codigo={9}&IDRegistro={10}",
                     Url,
-                    Mensaje,
-                    IDComputadora,
-                    NombrePrograma,
+                    Uri.EscapeDataString(Mensaje),
+                    Uri.EscapeDataString(IDComputadora),
+                    Uri.EscapeDataString(NombrePrograma),
                     IDPais,
                     Sesion,
-                    Metodo,
+                    Uri.EscapeDataString(Metodo),
                     Convert.ToInt32(Tiempo),
-                    FechaHoraArchivo,
+                    Uri.EscapeDataString(FechaHoraArchivo.ToString()),
                     Codigo,
                     IDVersion);
 

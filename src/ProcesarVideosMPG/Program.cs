@@ -63,6 +63,8 @@ namespace ProcesarVideosMPG
             double S = clsFP.Similarity(hash3, hash6);
 
             Console.WriteLine("Similitud: " + S);
+            ImgHash3.Dispose();
+            ImgHash6.Dispose();
 
             Console.ReadLine();
 

@@ -30,8 +30,11 @@ namespace ProcesarVideosMPG
         /// </summary>
         public static List<clsS3Item> GetFilesOnCloud(string Pais, ref string ArchivoListaVideos)
         {
-            System.Net.WebClient Clientes = new System.Net.WebClient();
-            string resultado = Clientes.DownloadString("http://videolist-a.example/api/S3Items/" + Pais);
+            string resultado;
+            using (System.Net.WebClient Clientes = new System.Net.WebClient())
+            {
+                resultado = Clientes.DownloadString("http://videolist-a.example/api/S3Items/" + Pais);
+            }
             File.WriteAllText(ArchivoListaVideos, resultado);
             clsS3Item[] items = Newtonsoft.Json.JsonConvert.DeserializeObject<clsS3Item[]>(resultado);
             List<clsS3Item> items2 = new List<clsS3Item>();
@@ -60,8 +63,11 @@ namespace ProcesarVideosMPG
             string url = "http://videolist.example/api/S3Items/" + Pais;
             try
             {
-                System.Net.WebClient Clientes = new System.Net.WebClient();
-                string resultado = Clientes.DownloadString(url);
+                string resultado;
+                using (System.Net.WebClient Clientes = new System.Net.WebClient())
+                {
+                    resultado = Clientes.DownloadString(url);
+                }
                 clsS3Item[] items = Newtonsoft.Json.JsonConvert.DeserializeObject<clsS3Item[]>(resultado);
                 List<clsS3Item> items2 = new List<clsS3Item>();
                 foreach (var item in items)
@@ -70,9 +76,8 @@ namespace ProcesarVideosMPG
                     FileInfo fi = new FileInfo(item.NombreArchivo);
                     item.Extension = fi.Extension;
                     // Replace removes every occurrence of the extension text, not just the suffix.
-                    // A name with no extension gives an empty Extension, and Replace with an empty
-                    // old value throws.
-                    item.IDVersion = item.NombreArchivo.Replace(fi.Extension, "");
+                    // A name with no extension keeps the whole name.
+                    item.IDVersion = fi.Extension == "" ? item.NombreArchivo : item.NombreArchivo.Replace(fi.Extension, "");
                    
                     if (  int.TryParse(item.IDVersion, out ii))
                     {

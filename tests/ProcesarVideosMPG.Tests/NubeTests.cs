@@ -22,7 +22,7 @@ namespace ProcesarVideosMPG.Tests
         {
             Util.Aws("s3 rm --recursive s3://videoteca.example/videoteca/pa/");
             Util.Aws("s3 rm --recursive s3://sarv/huellas_versiones/507/");
-            foreach (string nombre in new[] { "5001.mpg", "5001.mp4", "5002.mpg", "abc.mpg", "5001_thumb.jpg" })
+            foreach (string nombre in new[] { "5001.mpg", "5001.mp4", "5002.mpg", "abc.mpg", "5001_thumb.jpg", "LEEME" })
                 Subir(nombre, "videoteca.example/videoteca/pa/");
             foreach (string c in new[] { "0", "1", "2", "3", "4", "5", "99" })
                 Subir("5001_" + c + ".txt", "sarv/huellas_versiones/507/");

@@ -41,6 +41,8 @@ namespace ProcesarVideosMPG.Tests
             Mpg(dir, "2002.mpg", "640x360", "videoteca.example/videoteca/gt/");
             Mpg(dir, "3003.mpg", "720x480", "videoteca.example/videoteca/cr/");
             Mpg(dir, "4004.mpg", "720x480", "videoteca.example/videoteca/es/");
+            File.WriteAllText(Path.Combine(dir, "2005.mpg"), "no es un video");
+            Util.Aws("s3 cp " + Path.Combine(dir, "2005.mpg") + " s3://videoteca.example/videoteca/gt/");
             foreach (string c in new[] { "0", "1", "2", "3", "4", "5", "99" })
             {
                 File.WriteAllText(Path.Combine(dir, "3003_" + c + ".txt"), "1," + c + ",1,0,0,0;");
@@ -97,8 +99,11 @@ namespace ProcesarVideosMPG.Tests
         [Fact]
         public void ErrorDeTamano_MueveALaBasuraYEnviaCorreos()
         {
-            Assert.Contains("trash/mpgs/2002.mpg", Util.S3Lista("videoteca.example/trash/"));
-            Assert.DoesNotContain("2002.mpg", Util.S3Lista("videoteca.example/videoteca/gt/"));
+            string basura = Util.S3Lista("videoteca.example/trash/");
+            Assert.Contains("trash/mpgs/2002.mpg", basura);
+            // Sin cuadros (no es un video) tambien es un error
+            Assert.Contains("trash/mpgs/2005.mpg", basura);
+            Assert.DoesNotContain(".mpg", Util.S3Lista("videoteca.example/videoteca/gt/"));
             var correos = Directory.GetFiles(CorridaMain.Datos + "correos").Select(File.ReadAllText).ToList();
             Assert.Equal(2, correos.Count);
             foreach (string para in new[] { "supervisor.gt@example.com", "supervisor.general@example.com" })
@@ -106,6 +111,7 @@ namespace ProcesarVideosMPG.Tests
                 string correo = correos.Single(o => o.Contains("Para: " + para + "\n"));
                 Assert.Contains("Asunto: Resumen de Errores en la digitalizacion de versiones", correo);
                 Assert.Contains("version 2002, el tamano no es el correcto: 640x360", correo);
+                Assert.Contains("version 2005, el tamano no es el correcto", correo);
             }
         }
 
