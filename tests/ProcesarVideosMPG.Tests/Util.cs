@@ -42,7 +42,7 @@ namespace ProcesarVideosMPG.Tests
 
         public static object Escalar(string sql)
         {
-            using (var conn = new MySql.Data.MySqlClient.MySqlConnection("server=db.example;User Id=sa;password=<password>;database=dbphash"))
+            using (var conn = new MySql.Data.MySqlClient.MySqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["dbphash"].ConnectionString))
             {
                 conn.Open();
                 return new MySql.Data.MySqlClient.MySqlCommand(sql, conn).ExecuteScalar();
