@@ -16,30 +16,28 @@ namespace LibObjects
         public static byte[] ToArray(T Source)
         {
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
-            MemoryStream tr = new MemoryStream();
-            xmlSerializer.Serialize(tr, Source);
-            return tr.ToArray();
+            MemoryStream ms = new MemoryStream();
+            xmlSerializer.Serialize(ms, Source);
+            return ms.ToArray();
         }
 
         public static string ToXML(T Source)
         {
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
-            MemoryStream tr = new System.IO.MemoryStream();
-            xmlSerializer.Serialize(tr, Source);
+            MemoryStream ms = new System.IO.MemoryStream();
+            xmlSerializer.Serialize(ms, Source);
             // The bytes are decoded as UTF-8, which is what the serializer writes by default to a
             // stream.
-            string Valor = System.Text.Encoding.UTF8.GetString(tr.ToArray());
-            return Valor;
+            return System.Text.Encoding.UTF8.GetString(ms.ToArray());
         }
 
         public static T FromArray(byte[] Source)
         {
             System.IO.MemoryStream ms = new System.IO.MemoryStream(Source);
-            XmlSerializer xmlSerializer2 = new XmlSerializer(typeof(T));
+            XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
             // Deserialize already yields a T instance; ChangeType only works if the result is T or
             // IConvertible.
-            T Resultado = (T)Convert.ChangeType(xmlSerializer2.Deserialize(ms), typeof(T));
-            return Resultado;
+            return (T)Convert.ChangeType(xmlSerializer.Deserialize(ms), typeof(T));
         }
 
         public static T FromXML(string Source)
@@ -57,9 +55,8 @@ namespace LibObjects
             try
             {
                 System.IO.MemoryStream ms = new System.IO.MemoryStream(Source);
-                XmlSerializer xmlSerializer2 = new XmlSerializer(typeof(List<T>));
-                List<T> Resultado = xmlSerializer2.Deserialize(ms) as List<T>;
-                return Resultado;
+                XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<T>));
+                return xmlSerializer.Deserialize(ms) as List<T>;
             }
             catch (Exception e)
             {
@@ -87,15 +84,14 @@ namespace LibObjects
             // The runtime type of the list is serialized, so a subclass of List<T> gets its own
             // root element, which ArrayToList may not read back. A null list throws here.
             XmlSerializer xmlSerializer = new XmlSerializer(ListO.GetType());
-            MemoryStream tr = new MemoryStream();
-            xmlSerializer.Serialize(tr, ListO);
-            return tr.ToArray();
+            MemoryStream ms = new MemoryStream();
+            xmlSerializer.Serialize(ms, ListO);
+            return ms.ToArray();
         }
 
         public static string ListToXML(List<T> ListO)
         {
-            string Valor = System.Text.Encoding.UTF8.GetString(ListToArray(ListO));
-            return Valor;
+            return System.Text.Encoding.UTF8.GetString(ListToArray(ListO));
         }
     }
 }

@@ -39,8 +39,8 @@ namespace libHashingMono
                 FileInfo fiInfo = new FileInfo(FileName);
                 string aName = System.IO.Path.GetFileNameWithoutExtension(fiInfo.Name);
                 var aParts = aName.Split('_');
-                var aGame = aParts[aParts.Length - 1];
-                int.TryParse(aGame, out ID);
+                var aNumero = aParts[aParts.Length - 1];
+                int.TryParse(aNumero, out ID);
 
             }
             catch (Exception ex)

@@ -173,9 +173,6 @@ namespace libHashingMono
                     Tiempo = sw.Elapsed.TotalSeconds;
                     return "No hay huellas";
                 }
-                //Step 1 split by cuadrantes
-                //obtain a grouped by
-
                 var dist = huellas.Select(o => o.ID).Distinct();
                 // Each distinct quadrant ID gets its own connection and statement. If a later
                 // quadrant fails, earlier quadrants stay written and the message carries the
@@ -241,9 +238,6 @@ namespace libHashingMono
                     Tiempo = sw.Elapsed.TotalSeconds;
                     return "No hay huellas";
                 }
-                //Step 1 split by cuadrantes
-                //obtain a grouped by
-
                 var dist = huellas.Select(o => o.ID).Distinct();
                 foreach (int Cuadrante in dist)
                 {
@@ -558,9 +552,6 @@ namespace libHashingMono
                     Tiempo = sw.Elapsed.TotalSeconds;
                     return "No hay huellas";
                 }
-                //Step 1 split by cuadrantes
-                //obtain a grouped by
-
                 var dist = huellas.Select(o => o.ID).Distinct();
                 foreach (int Cuadrante in dist)
                 {
@@ -625,9 +616,6 @@ namespace libHashingMono
                     return "No hay huellas";
                 }
                 Stopwatch sw2 = new Stopwatch();
-                //Step 1 split by cuadrantes
-                //obtain a grouped by
-
                 var dist = huellas.Select(o => o.ID).Distinct();
                 foreach (int Cuadrante in dist)
                 {
@@ -664,7 +652,7 @@ namespace libHashingMono
                         MySqlCommand cmd = new MySqlCommand(sql, conn);
                         MySqlParameter prm1 = new MySqlParameter("@FechaHora", objG.HoraInicio);
                         cmd.Parameters.Add(prm1);
-                        cmd.Parameters.Add(new MySqlParameter("@TamanoFile", fiArchivo.Length / (1E6)));
+                        cmd.Parameters.Add(new MySqlParameter("@TamanoFile", fiArchivo.Length / 1E6));
                         cmd.CommandTimeout = 3600;
                         cmd.ExecuteNonQuery();
                         conn.Close();
@@ -698,8 +686,6 @@ namespace libHashingMono
                 // and returns the message.
                 string sql = "Delete From tbl_Cortes Where IDRegistro=" + objG.IDRegistro + ";";
 
-                Stopwatch sw2 = new Stopwatch();
-                sw2.Start();
                 using (MySqlConnection conn = new MySqlConnection(connBase))
                 {
                     conn.Open();
@@ -732,16 +718,16 @@ namespace libHashingMono
                         MySqlParameter prm3 = new MySqlParameter("@Fecha", objG.HoraInicio.Date);
                         MySqlParameter prm4 = new MySqlParameter("@Hora", objG.HoraInicio);
                         MySqlParameter prm5 = new MySqlParameter("@IDMedio", objG.Canal);
-                        MySqlParameter prm60 = new MySqlParameter("@HoraI", HoraI);
-                        MySqlParameter prm70 = new MySqlParameter("@HoraF", HoraF);
+                        MySqlParameter prm6 = new MySqlParameter("@HoraI", HoraI);
+                        MySqlParameter prm7 = new MySqlParameter("@HoraF", HoraF);
 
                         cmd.Parameters.Add(prm1);
                         cmd.Parameters.Add(prm2);
                         cmd.Parameters.Add(prm3);
                         cmd.Parameters.Add(prm4);
                         cmd.Parameters.Add(prm5);
-                        cmd.Parameters.Add(prm60);
-                        cmd.Parameters.Add(prm70);
+                        cmd.Parameters.Add(prm6);
+                        cmd.Parameters.Add(prm7);
                         cmd.CommandTimeout = 3600;
                         cmd.ExecuteNonQuery();
                         conn.Close();
@@ -990,7 +976,7 @@ namespace libHashingMono
             // Cuadrante 99 selects the pHash store (tbl_DetalleProgramacion2) instead of the
             // per-quadrant colour store. Its rows carry no colour, so Red, Green and Blue are set
             // to 0.
-            if (Cuadrante == 99)
+            if (Cuadrante == (int)TiposCorte.pHash)
             {
                 List<clsFileHash> huellas = get_HuellasProgramacionPHASH(IDRegistro, out Error);
                 foreach (clsFileHash item in huellas)
@@ -1030,7 +1016,6 @@ namespace libHashingMono
                     DataTable dt = new DataTable();
                     MySqlDataAdapter da = new MySqlDataAdapter(cmd);
                     da.Fill(dt);
-                    int cont = 0;
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         string text = dt.Rows[i][1].ToString();
@@ -1047,16 +1032,15 @@ namespace libHashingMono
                             try
                             {
                                 // A trailing ';' produces an empty last element after Split, and
-                                // it is skipped instead of counted.
+                                // it is skipped.
                                 if (string.IsNullOrEmpty(row)) { continue; }
-                                cont++;
                                 
                                 string[] Data = row.Split(',');
 
                                 clsFileHash obj = new clsFileHash();
                                 // ID 99 tags pHash fingerprints, matching the Cuadrante value that
                                 // routes requests here.
-                                obj.ID = 99;
+                                obj.ID = (int)TiposCorte.pHash;
                                 obj.IDFrame = Convert.ToInt32(Data[0]);
                                 obj.Hash = Convert.ToUInt64(Data[2]);
                                 L.Add(obj);
@@ -1162,19 +1146,19 @@ namespace libHashingMono
             return L;
         }
 
-       public static List<clsHashColor> get_HuellasFromVersion(int IDVersion, int Cuadrante, out string Error)
+        public static List<clsHashColor> get_HuellasFromVersion(int IDVersion, int Cuadrante, out string Error)
         {
             List<clsHashColor> L = new List<clsHashColor>();
             Error = "";
             // 99 routes to the pHash store in tbl_DetalleVersiones2. Any other value reads the
             // quadrant text from tbl_DetalleVersiones3.
-            if (Cuadrante == 99)
+            if (Cuadrante == (int)TiposCorte.pHash)
             {
                 List<clsFileHash> huellas = get_HuellasVersionPHASH(IDVersion, out Error);
                 foreach (clsFileHash item in huellas)
                 {
                     clsHashColor obj = new clsHashColor();
-                    obj.ID = 99;
+                    obj.ID = (int)TiposCorte.pHash;
                     obj.IDFrame = item.IDFrame;
                     obj.Hash = item.Hash;
                     obj.Blue = 0;
@@ -1206,7 +1190,6 @@ namespace libHashingMono
                     DataTable dt = new DataTable();
                     MySqlDataAdapter da = new MySqlDataAdapter(cmd);
                     da.Fill(dt);
-                    int cont = 0;
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         string text = dt.Rows[i][1].ToString();
@@ -1220,12 +1203,11 @@ namespace libHashingMono
                             {
                                 // Empty pieces from a trailing ';' are skipped.
                                 if (string.IsNullOrEmpty(row)) { continue; }
-                                cont++;
 
                                 string[] Data = row.Split(',');
 
                                 clsFileHash obj = new clsFileHash();
-                                obj.ID = 99;
+                                obj.ID = (int)TiposCorte.pHash;
                                 obj.IDFrame = Convert.ToInt32(Data[0]);
                                 obj.Hash = Convert.ToUInt64(Data[2]);
                                 L.Add(obj);
@@ -1282,8 +1264,6 @@ namespace libHashingMono
                 clsGrabacion objG = clsGrabacion.GetFromIDRegistro(IDRegistro);
                 string sql = "Delete From tbl_Monitoreo3 Where IDRegistro=" + objG.IDRegistro + ";";
 
-                Stopwatch sw2 = new Stopwatch();
-                sw2.Start();
                 using (MySqlConnection conn = new MySqlConnection(connBase))
                 {
                     conn.Open();
@@ -1352,11 +1332,8 @@ namespace libHashingMono
             string sql = "";
             try
             {
-                // Tipo is bound as a parameter, while the counts go into the text as numbers.
                 sql = "INSERT INTO `dbphash`.`tbl_Log_StatusS3`(`IDPais`,`Tipo`,`NumeroArchivos`,`SizeArchivos`) "+
                  " VALUES(" + IDPais+",@Tipo,"+NumeroArchivos+","+Size+");";
-                Stopwatch sw2 = new Stopwatch();
-                sw2.Start();
                 using (MySqlConnection conn = new MySqlConnection(connBase))
                 {
                     conn.Open();
@@ -1383,7 +1360,7 @@ namespace libHashingMono
         {
             try
             {
-                System.Net.IPHostEntry i = System.Net.Dns.GetHostEntry("www.google.com");
+                System.Net.Dns.GetHostEntry("www.google.com");
                 return true;
             }
             catch

@@ -18,18 +18,19 @@ namespace libHashingMono
             double ret = 0;
             double aMean = 0;
             double aS = 0;
-            int aK = 0;            Func < T, double> funvalues = values;
+            int aK = 0;
 
-            foreach ( var val in list.Select(funvalues))
+            foreach ( var val in list.Select(values))
             {
 
-                double aX = (double)val;
+                double aX = val;
                 aK++;
                 double aTemp = aX - aMean;
                 aMean = aMean + aTemp / aK;
                 aS = aS + aTemp * (aX - aMean);
 
-            }            if (1 < aK)
+            }
+            if (1 < aK)
 
                 ret = Math.Sqrt(aS / (aK - 1));
 

@@ -46,10 +46,10 @@ namespace libHashingMono
                 start.UseShellExecute = true;
                 // The AWS CLI exit code is never read, so "OK" means only that the process ran and
                 // exited. The elapsed time covers the whole CLI run.
-                System.Diagnostics.Process Process = System.Diagnostics.Process.Start(start);
+                System.Diagnostics.Process proceso = System.Diagnostics.Process.Start(start);
 
-                Process.WaitForExit();
-                Process.Dispose();
+                proceso.WaitForExit();
+                proceso.Dispose();
                 Console.WriteLine("Proceso de Upload Finalizado en " + s.Elapsed.Minutes + ":" + s.Elapsed.Seconds);
 
                 Tiempo = s.Elapsed.TotalSeconds;
@@ -83,10 +83,10 @@ namespace libHashingMono
             start.Arguments = line;
             start.WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal;
             start.UseShellExecute = true;
-            System.Diagnostics.Process Process = System.Diagnostics.Process.Start(start);
+            System.Diagnostics.Process proceso = System.Diagnostics.Process.Start(start);
 
-            Process.WaitForExit();
-            Process.Dispose();
+            proceso.WaitForExit();
+            proceso.Dispose();
             Console.WriteLine("Proceso de Upload Finalizado en " + s.Elapsed.Minutes + ":" + s.Elapsed.Seconds);
 
             Tiempo = s.Elapsed.TotalSeconds;
@@ -123,10 +123,10 @@ namespace libHashingMono
             start.Arguments = line;
             start.WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal;
             start.UseShellExecute = true;
-            System.Diagnostics.Process Process = System.Diagnostics.Process.Start(start);
+            System.Diagnostics.Process proceso = System.Diagnostics.Process.Start(start);
 
-            Process.WaitForExit();
-            Process.Dispose();
+            proceso.WaitForExit();
+            proceso.Dispose();
             Console.WriteLine("Proceso de Upload Finalizado en " + s.Elapsed.Minutes + ":" + s.Elapsed.Seconds);
 
             Tiempo = s.Elapsed.TotalSeconds;

@@ -121,7 +121,7 @@ namespace libHashingMono
                     clsFrameAnalisis item = new clsFrameAnalisis();
                     try
                     {
-                        String[] per = arr[i].ToString().Split(',');
+                        String[] per = arr[i].Split(',');
                         item.frame = Convert.ToInt32(per[0]);
                         item.brightness = Convert.ToInt32(per[1]);
                         item.scene_change = Convert.ToInt32(per[2]);

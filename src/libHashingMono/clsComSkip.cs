@@ -54,9 +54,9 @@ namespace libHashingMono
                 P.WaitForExit();
                 P.Dispose();
 
-                string Detcete = File.ReadAllText(FileTxt);
+                string Resultados = File.ReadAllText(FileTxt);
                 Tiempo = s.Elapsed.TotalSeconds;
-                return Detcete;
+                return Resultados;
 
             }
             catch (Exception ex)
@@ -100,7 +100,7 @@ namespace libHashingMono
                 P.WaitForExit();
                 P.Dispose();
 
-                string Detcete = System.IO.File.ReadAllText(FileTxt);
+                string Resultados = System.IO.File.ReadAllText(FileTxt);
 
                 Console.WriteLine("Leyendo lectura del archivo");
                 string ArchivoLogoByFrame = Path.Combine(DirectorioTrabajo, "" + g.IDRegistro + "_ANALISISC" + ".xml");
@@ -109,7 +109,7 @@ namespace libHashingMono
                 {
                     File.Delete(ArchivoLogoByFrame);
                 }
-                clsAnalisisCorte AC = new clsAnalisisCorte(Detcete);
+                clsAnalisisCorte AC = new clsAnalisisCorte(Resultados);
                 string cadXMLByLogo = LibSerialize<DetalleCorte>.ListToXML(AC.Detalles);
                 File.WriteAllText(ArchivoLogoByFrame, cadXMLByLogo);
 
@@ -118,8 +118,8 @@ namespace libHashingMono
                 // exist; its presence is only printed.
                 ArchivoCSV = System.IO.Path.Combine(d.FullName, nFileName + ".csv");
                 Console.WriteLine(ArchivoCSV);
-                var iisLogoFrameAnalysis = System.IO.File.Exists(ArchivoCSV);
-                Console.WriteLine(iisLogoFrameAnalysis.ToString());
+                var ExisteCSV = System.IO.File.Exists(ArchivoCSV);
+                Console.WriteLine(ExisteCSV.ToString());
 
                 Tiempo = s.Elapsed.TotalSeconds;
                 return ArchivoLogoByFrame;
@@ -173,7 +173,7 @@ namespace libHashingMono
                 P.WaitForExit();
                 P.Dispose();
 
-                string Detcete = System.IO.File.ReadAllText(FileTxt);
+                string Resultados = System.IO.File.ReadAllText(FileTxt);
 
                     Console.WriteLine("Leyendo lectura del archivo");
                     string ArchivoLogoByFrame = Path.Combine(DirectorioTrabajo, "" + g.IDRegistro + "_ANALISISC" + ".xml");
@@ -182,7 +182,7 @@ namespace libHashingMono
                     {
                         File.Delete(ArchivoLogoByFrame);
                     }
-                    clsAnalisisCorte AC = new clsAnalisisCorte(Detcete);
+                    clsAnalisisCorte AC = new clsAnalisisCorte(Resultados);
                     string cadXMLByLogo = LibSerialize<DetalleCorte>.ListToXML(AC.Detalles);
                     File.WriteAllText(ArchivoLogoByFrame, cadXMLByLogo);
 
@@ -190,8 +190,8 @@ namespace libHashingMono
                     Console.WriteLine("calculando presencia de archivo csv");
                     ArchivoCSV = System.IO.Path.Combine(d.FullName, nFileName + ".csv");
                     Console.WriteLine(ArchivoCSV);
-                    var iisLogoFrameAnalysis = System.IO.File.Exists(ArchivoCSV);
-                    Console.WriteLine(iisLogoFrameAnalysis.ToString());
+                    var ExisteCSV = System.IO.File.Exists(ArchivoCSV);
+                    Console.WriteLine(ExisteCSV.ToString());
 
 
                     Tiempo = s.Elapsed.TotalSeconds;
@@ -219,7 +219,7 @@ namespace libHashingMono
 
             if (cortes == null)
             {
-                return ("No se proceso el detalle por logo");
+                return "No se proceso el detalle por logo";
             }
             else
             {
@@ -232,8 +232,6 @@ namespace libHashingMono
                     Console.WriteLine("De {0:00}:{1:00} a {2:00}:{3:00} --> Duracion {4:00}:{5:00}", I.Minutes, I.Seconds, F.Minutes, F.Seconds, (F - I).Minutes, (F - I).Seconds);
                 }
 
-                FileInfo fiFileInfo = new FileInfo(strArchivo);
-                string Filename = Path.GetFileNameWithoutExtension(fiFileInfo.Name);
                 string ArchivoLogoByFrame = Path.Combine(DirectorioTrabajo, "" + g.IDRegistro + "_ANALISISRAM" + ".xml");
                 string cadXMLByLogo = LibSerialize<DetalleCorte>.ListToXML(cortes);
                 if (File.Exists(ArchivoLogoByFrame))
@@ -256,7 +254,7 @@ namespace libHashingMono
 
             if (cortes == null)
             {
-                return ("No se proceso el detalle por logo");
+                return "No se proceso el detalle por logo";
             }
             else
             {
@@ -267,8 +265,6 @@ namespace libHashingMono
                     Console.WriteLine("De {0:00}:{1:00} a {2:00}:{3:00} --> Duracion {4:00}:{5:00}", I.Minutes, I.Seconds, F.Minutes, F.Seconds, (F - I).Minutes, (F - I).Seconds);
                 }
 
-                FileInfo fiFileInfo = new FileInfo(strArchivo);
-                string Filename = Path.GetFileNameWithoutExtension(fiFileInfo.Name);
                 string ArchivoLogoByFrame = Path.Combine(DirectorioTrabajo, "" + g.IDRegistro + "_ANALISISRAM" + ".xml");
                 string cadXMLByLogo = LibSerialize<DetalleCorte>.ListToXML(cortes);
                 if (File.Exists(ArchivoLogoByFrame))

@@ -15,12 +15,11 @@ namespace libHashingMono
         /// Any other value downscales the width by that factor and keeps the aspect ratio through
         /// -1. The call blocks until the encoder exits, and its exit code is not checked.
         /// </summary>
-        public static string ConvertirArchivoMP4(string Archivo, string Destino, string ArchivoFFMPEG, out double Tiempo, int AspectRatio, int CFR = 22)
+        public static string ConvertirArchivoMP4(string Archivo, string Destino, string ArchivoFFMPEG, out double Tiempo, int AspectRatio, int CRF = 22)
         {
 
             #region "Comprimir"
             FileInfo fiFile = new FileInfo(Archivo);
-            string sFileName = Path.GetFileNameWithoutExtension(Archivo);
             Stopwatch swSegundos = new Stopwatch();
             swSegundos.Start();
 
@@ -30,16 +29,16 @@ namespace libHashingMono
 
             if (AspectRatio == 0 || AspectRatio == 1)
             {
-                Parametros = "-i \"" + fiFile.FullName + "\" -c:v libx264 -crf " + CFR + " -c:a copy \"" + Destino + "\" ";
+                Parametros = "-i \"" + fiFile.FullName + "\" -c:v libx264 -crf " + CRF + " -c:a copy \"" + Destino + "\" ";
             }
 
-            ProcessStartInfo p3 = new ProcessStartInfo();
-            p3.FileName = ArchivoFFMPEG;
-            p3.Arguments = Parametros;
-            p3.WindowStyle = ProcessWindowStyle.Normal;
-            p3.UseShellExecute = true;
-            Process p4 = Process.Start(p3);
-            p4.WaitForExit();
+            ProcessStartInfo start = new ProcessStartInfo();
+            start.FileName = ArchivoFFMPEG;
+            start.Arguments = Parametros;
+            start.WindowStyle = ProcessWindowStyle.Normal;
+            start.UseShellExecute = true;
+            Process proceso = Process.Start(start);
+            proceso.WaitForExit();
 
             Console.WriteLine("Proceso de Compresion de Video Finalizado en " + swSegundos.Elapsed.Minutes + ":" + swSegundos.Elapsed.Seconds);
             Tiempo = swSegundos.Elapsed.TotalSeconds;
@@ -53,7 +52,6 @@ namespace libHashingMono
         {
             #region "Comprimir"
             FileInfo fiFile = new FileInfo(Archivo);
-            string sFileName = Path.GetFileNameWithoutExtension(Archivo);
             Stopwatch swSegundos = new Stopwatch();
             swSegundos.Start();
             string Destino =  Path.Combine(DirectorioComprimidos, Path.GetFileNameWithoutExtension(fiFile.Name) + ".mp4");
@@ -61,13 +59,13 @@ namespace libHashingMono
             // DirectorioComprimidos.
             string Parametros = " -i \"" + fiFile.FullName + "\" -s 160x140 \"" + Destino + "\" ";
 
-            ProcessStartInfo p3 = new ProcessStartInfo();
-            p3.FileName = ArchivoFFMPEG;
-            p3.Arguments = Parametros;
-            p3.WindowStyle = ProcessWindowStyle.Normal;
-            p3.UseShellExecute = true;
-            Process p4 = Process.Start(p3);
-            p4.WaitForExit();
+            ProcessStartInfo start = new ProcessStartInfo();
+            start.FileName = ArchivoFFMPEG;
+            start.Arguments = Parametros;
+            start.WindowStyle = ProcessWindowStyle.Normal;
+            start.UseShellExecute = true;
+            Process proceso = Process.Start(start);
+            proceso.WaitForExit();
             Console.WriteLine("Proceso de Compresion de Video Finalizado en " + swSegundos.Elapsed.Minutes + ":" + swSegundos.Elapsed.Seconds);
 
             Tiempo = swSegundos.Elapsed.TotalSeconds;
@@ -87,22 +85,20 @@ namespace libHashingMono
             {
                 #region "Comprimir"
                 FileInfo fiFile = new FileInfo(Archivo);
-                string sFileName = Path.GetFileNameWithoutExtension(Archivo);
                 Stopwatch swSegundos = new Stopwatch();
                 swSegundos.Start();
                 // Video at 1200 kbit/s and audio at 128 kbit/s.
                 string Parametros = " -i \"" + fiFile.FullName + "\" -ab 128k -b:v 1200k \"" + Destino + "\" ";
 
-                ProcessStartInfo p3 = new ProcessStartInfo();
-                p3.FileName = ArchivoFFMPEG;
-                p3.Arguments = Parametros;
-                p3.WindowStyle = ProcessWindowStyle.Normal;
-                p3.UseShellExecute = true;
+                ProcessStartInfo start = new ProcessStartInfo();
+                start.FileName = ArchivoFFMPEG;
+                start.Arguments = Parametros;
+                start.WindowStyle = ProcessWindowStyle.Normal;
+                start.UseShellExecute = true;
                 
-                Process p4 = Process.Start(p3);
-                p4.WaitForExit();
-                TimeSpan t = swSegundos.Elapsed;
-                Tiempo = t.TotalSeconds;
+                Process proceso = Process.Start(start);
+                proceso.WaitForExit();
+                Tiempo = swSegundos.Elapsed.TotalSeconds;
 
                 return "OK";
 
@@ -135,15 +131,14 @@ namespace libHashingMono
 
                 string Parametros = " -i \"" + fiFile.FullName + "\" -f image2 -c:v mjpeg \"" + ArchivosFrames + "_%d.jpg\"";
 
-                ProcessStartInfo p3 = new ProcessStartInfo();
-                p3.FileName = ArchivoFFMPEG;
-                p3.Arguments = Parametros;
-                p3.WindowStyle = ProcessWindowStyle.Normal;
-                p3.UseShellExecute = true;
-                Process p4 = Process.Start(p3);
-                p4.WaitForExit();
-                TimeSpan tsTiempo = swSegundos.Elapsed;
-                Tiempo = tsTiempo.TotalSeconds;
+                ProcessStartInfo start = new ProcessStartInfo();
+                start.FileName = ArchivoFFMPEG;
+                start.Arguments = Parametros;
+                start.WindowStyle = ProcessWindowStyle.Normal;
+                start.UseShellExecute = true;
+                Process proceso = Process.Start(start);
+                proceso.WaitForExit();
+                Tiempo = swSegundos.Elapsed.TotalSeconds;
 
                 return "OK";
 
@@ -174,14 +169,14 @@ namespace libHashingMono
                 string ArchivosFrames = Path.Combine(DirOrigen , Suffix + "_%d.jpg");
                 string Parametros = " -r \"" + r + "\" -i  \"" + ArchivosFrames + "\" -c:v libx264 -pix_fmt yuv420p \"" + Archivo + "\"";
 
-                ProcessStartInfo p3 = new ProcessStartInfo();
-                p3.FileName = ArchivoFFMPEG;
-                p3.Arguments = Parametros;
-                p3.WindowStyle = ProcessWindowStyle.Normal;
-                p3.UseShellExecute = true;
+                ProcessStartInfo start = new ProcessStartInfo();
+                start.FileName = ArchivoFFMPEG;
+                start.Arguments = Parametros;
+                start.WindowStyle = ProcessWindowStyle.Normal;
+                start.UseShellExecute = true;
                 
-                Process p4 = Process.Start(p3);
-                p4.WaitForExit();
+                Process proceso = Process.Start(start);
+                proceso.WaitForExit();
                 Tiempo = swSegundos.Elapsed.TotalSeconds;
 
                 return "OK";

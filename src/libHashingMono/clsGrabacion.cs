@@ -47,22 +47,22 @@ namespace libHashingMono
         /// </summary>
         public static clsGrabacion GetGrabacionMyth(string Archivo, int IDPais)
         {
-            clsGrabacion buffer = new clsGrabacion();
+            clsGrabacion Grabacion = new clsGrabacion();
 
             try
             {
-                buffer.IDPais = IDPais;
+                Grabacion.IDPais = IDPais;
 
-                buffer.Archivo = Archivo;
+                Grabacion.Archivo = Archivo;
 
                 int Anio, Mes, Dia, Hora, Minuto;
 
                 //Extraer la hora de la grabacion
-                string FileName = buffer.FileInfo.Name;
+                string FileName = Grabacion.FileInfo.Name;
                 string[] parts = FileName.Split('_');
 
                 //Capturar el canal
-                buffer.Canal = Convert.ToInt32(parts[0]);
+                Grabacion.Canal = Convert.ToInt32(parts[0]);
 
                 //Capturar la hora inicial de la grabacion
                 Anio = Convert.ToInt32(parts[1].Substring(0, 4));
@@ -73,30 +73,30 @@ namespace libHashingMono
 
                 // Seconds are not taken from the file name, so the start time is always on a whole
                 // minute.
-                buffer.HoraInicio = new DateTime(Anio, Mes, Dia, Hora, Minuto, 00);
+                Grabacion.HoraInicio = new DateTime(Anio, Mes, Dia, Hora, Minuto, 00);
 
                 //Generar el ID de registro
                 string strIDRegistro = IDPais.ToString() +
-                                        (buffer.HoraInicio.Year - 2000).ToString("00") +
-                                        buffer.HoraInicio.DayOfYear.ToString("000") + //dia del año
-                                        buffer.HoraInicio.Hour.ToString("00") +
-                                        buffer.HoraInicio.Minute.ToString("00") +
-                                        buffer.Canal.ToString("000");
+                                        (Grabacion.HoraInicio.Year - 2000).ToString("00") +
+                                        Grabacion.HoraInicio.DayOfYear.ToString("000") + //dia del año
+                                        Grabacion.HoraInicio.Hour.ToString("00") +
+                                        Grabacion.HoraInicio.Minute.ToString("00") +
+                                        Grabacion.Canal.ToString("000");
 
                 // The ID is the concatenation country + yy + day-of-year + HH + mm + channel, e.g.
                 // 502 + 24 + 032 + 14 + 30 + 007 = 502240321430007. It only parses back correctly
                 // if the country has 3 digits, the year is 2000-2099 and the channel is below
                 // 1000.
-                ulong TBuffer;
-                if (!ulong.TryParse(strIDRegistro, out TBuffer))
+                ulong IDRegistro;
+                if (!ulong.TryParse(strIDRegistro, out IDRegistro))
                 {
-                    TBuffer = 0;
+                    IDRegistro = 0;
                 }
 
-                buffer.IDRegistro = TBuffer;
+                Grabacion.IDRegistro = IDRegistro;
 
                 // A zero ID is the only signal of a failed parse here; no exception is raised.
-                if (buffer.IDRegistro == 0)
+                if (Grabacion.IDRegistro == 0)
                 {
                     System.Console.WriteLine("No pudimos procesar el IDRegistro");
                 }
@@ -107,7 +107,7 @@ namespace libHashingMono
                 System.Console.WriteLine("No se puede crear el Objeto Grabacion {0} \nError:{1} ", Archivo, e.Message);
             }
 
-            return buffer;
+            return Grabacion;
         }
 
         /// <summary>
@@ -123,10 +123,10 @@ namespace libHashingMono
                                         Minutes.ToString("00") +
                                         IDCanal.ToString("000");
 
-            ulong TBuffer;
-            ulong.TryParse(strIDRegistro, out TBuffer);
+            ulong IDRegistro;
+            ulong.TryParse(strIDRegistro, out IDRegistro);
 
-            return TBuffer;
+            return IDRegistro;
         }
 
         /// <summary>
@@ -138,9 +138,9 @@ namespace libHashingMono
         {
             try
             {
-                ulong Buffer = 0;
+                ulong IDRegistro = 0;
 
-                if (!ulong.TryParse(strIDRegistro, out Buffer))
+                if (!ulong.TryParse(strIDRegistro, out IDRegistro))
                 {
                     return null;
                 }
@@ -180,8 +180,6 @@ namespace libHashingMono
         /// </summary>
         public static clsGrabacion GetFromIDRegistro(ulong IDRegistro)
         {
-            clsGrabacion Grabacion = new clsGrabacion();
-
             try
             {
                 return GetGrabacionFromIDRegistro(IDRegistro.ToString());
@@ -245,7 +243,7 @@ namespace libHashingMono
 
                 Grabacion.HoraInicio = new DateTime(Year, Month, Day, Hour, Minutes, 00);
 
-                switch ((parts[0].ToUpper()))
+                switch (parts[0].ToUpper())
                 {
                     case "GT":
                         Grabacion.IDPais = 502;

@@ -35,8 +35,8 @@ namespace libHashingMono
                 FileInfo fiInfo = new FileInfo(FileName);
                 string aName = System.IO.Path.GetFileNameWithoutExtension(fiInfo.Name);
                 var aParts = aName.Split('_');
-                var aGame = aParts[aParts.Length - 1];
-                int.TryParse(aGame, out ID);
+                var aNumero = aParts[aParts.Length - 1];
+                int.TryParse(aNumero, out ID);
             }
             catch (Exception ex)
             {
@@ -84,7 +84,7 @@ namespace libHashingMono
         public static List<clsHashColor> GetHashesFromDir(string Dir, out string ErrorHuellas)
         {
             ErrorHuellas = "";
-            var aFiles = Directory.GetFiles(Dir ).ToList();
+            var aFiles = Directory.GetFiles(Dir).ToList();
             var aList = new List<clsHashColor>();
             try
             {
@@ -117,9 +117,9 @@ namespace libHashingMono
         /// <summary>
         /// Unlike the overload above, an exception here propagates to the caller.
         /// </summary>
-        public static List<clsHashColor> GetHashesFromDir(string Dir  )
+        public static List<clsHashColor> GetHashesFromDir(string Dir)
         {
-            var aFiles = Directory.GetFiles(Dir   ).ToList();
+            var aFiles = Directory.GetFiles(Dir).ToList();
             var aList = new List<clsHashColor>();
             int aCount = 0;
             foreach (string aFile in aFiles)
@@ -236,7 +236,7 @@ namespace libHashingMono
         /// </summary>
         public static string ListToCSV(List<clsHashColor> lst)
         {
-            var aReturn = new StringBuilder(); ;
+            var aReturn = new StringBuilder();
 
             lst = lst.OrderBy(o => o.IDFrame).ToList();
             foreach (var oCodigo in lst)
@@ -292,7 +292,7 @@ namespace libHashingMono
         /// </summary>
         public static string ListToCSV(List<clsFileHash> lst, int Cuadrante)
         {
-            var aReturn = new StringBuilder(); ;
+            var aReturn = new StringBuilder();
 
             lst = lst.OrderBy(o => o.IDFrame).ToList();
             foreach (var oCodigo in lst)
@@ -300,7 +300,7 @@ namespace libHashingMono
                 aReturn.AppendLine(
                     oCodigo.IDFrame + "," +
                     Cuadrante + "," +
-                    oCodigo.Hash + "" + ",0,0,0;");
+                    oCodigo.Hash + ",0,0,0;");
             }
 
             return aReturn.ToString();
@@ -313,7 +313,7 @@ namespace libHashingMono
 
             System.Drawing.Color aColor;
             oHashC.ID = ID;
-            oHashC.Hash = AverageHash((img), out aColor);
+            oHashC.Hash = AverageHash(img, out aColor);
 
             oHashC.Red = aColor.R;
             oHashC.Blue = aColor.B;
@@ -328,17 +328,11 @@ namespace libHashingMono
         /// </summary>
         public static ulong AverageHash(Image theImage, out System.Drawing.Color color)
         {
-            Bitmap b = new Bitmap(8, 8
-                          , System.Drawing.Imaging.PixelFormat.Format32bppRgb
-                          );
-            Graphics g
-                      = Graphics.FromImage(b);
-            g.CompositingQuality
-                = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
-            g.InterpolationMode
-                = System.Drawing.Drawing2D.InterpolationMode.HighQualityBilinear;
-            g.SmoothingMode
-                = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+            Bitmap b = new Bitmap(8, 8, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+            Graphics g = Graphics.FromImage(b);
+            g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
+            g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBilinear;
+            g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
             g.DrawImage(theImage, 0, 0, 8, 8);
             color = clsOperacionesImagenes.GetColorFromImage(b);
 
@@ -362,16 +356,14 @@ namespace libHashingMono
             // sets all 64 bits.
             gAvg /= 64;
 
-            ulong hashG = 0;
             for (var i = 0; i < 64; i++)
             {
                 if (gpixels[i] >= gAvg)
                 {
                     hash |= 1UL << (64 - 1) - i;
-                    hashG |= 1UL << (64 - 1) - i;
                 }
             }
-            Console.WriteLine("{0}={1}", hash, hashG);
+            Console.WriteLine("{0}={0}", hash);
             b.Dispose();
             g.Dispose();
             return hash;

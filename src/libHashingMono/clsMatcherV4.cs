@@ -47,23 +47,23 @@ namespace libHashingMono
             //Procesamos Centroide 99
             foreach (int Cuadrante in lstCuadrantes.OrderBy(o => o).ToList())
             {
-                if (Cuadrante == 99)
+                if (Cuadrante == (int)TiposCorte.pHash)
                 {
                     //Obtener Los IDFrames a evaluar
                     List<int> CandidatosPrevios = result.Select(o => o.IDFrame).Distinct().ToList();
-                    List<clsMonitoreo> Final = get_MonitoreoByCuadrante(99, CandidatosPrevios);
+                    List<clsMonitoreo> Final = get_MonitoreoByCuadrante((int)TiposCorte.pHash, CandidatosPrevios);
                     foreach (clsMonitoreo obj in Final)
                     {
                         obj.IDVersion = IDVersion;
                         // Integer division: 450 frames give 15 seconds and any remainder is
                         // dropped.
                         obj.Duracion = FramesDuracion / 30;
-                        obj.Cuadrante = 99;
+                        obj.Cuadrante = (int)TiposCorte.pHash;
                         obj.IDCanal = objGrabacion.Canal;
                         obj.IDPais = objGrabacion.IDPais;
                         // Frame offset at 29.97 fps, so frame 2997 lands 100 seconds after the
                         // recording start.
-                        obj.FechaHora = objGrabacion.HoraInicio.AddSeconds(((double)obj.IDFrame) / 29.97);
+                        obj.FechaHora = objGrabacion.HoraInicio.AddSeconds(obj.IDFrame / 29.97);
                         obj.IDRegistro = IDRegistro;
 
                         result.Add(obj);
@@ -79,7 +79,7 @@ namespace libHashingMono
                         obj.Cuadrante = Cuadrante;
                         obj.IDCanal = objGrabacion.Canal;
                         obj.IDPais = objGrabacion.IDPais;
-                        obj.FechaHora = objGrabacion.HoraInicio.AddSeconds(((double)obj.IDFrame) / 29.97);
+                        obj.FechaHora = objGrabacion.HoraInicio.AddSeconds(obj.IDFrame / 29.97);
                         obj.IDRegistro = IDRegistro;
 
                         result.Add(obj);
@@ -145,7 +145,7 @@ namespace libHashingMono
                     obj.Cuadrante = Cuadrante;
                     obj.IDCanal =objGrabacion.Canal;
                     obj.IDPais =objGrabacion.IDPais;
-                    obj.FechaHora = objGrabacion.HoraInicio.AddSeconds(((double)obj.IDFrame) / 29.97);
+                    obj.FechaHora = objGrabacion.HoraInicio.AddSeconds(obj.IDFrame / 29.97);
                     obj.IDRegistro = IDRegistro;
 
                     result.Add(obj);
@@ -252,7 +252,6 @@ namespace libHashingMono
         private static List<Tuple<int, TimeSpan, double>> get_Candidates(double Similitud, List<clsHashColor> lstP, List<clsHashColor> lstV)
         {
             List<Tuple<int, TimeSpan, double>> result = new List<Tuple<int, TimeSpan, double>>();
-            List<Int32> lstBuffer1 = new List<int>();
 
             clsHashColor hc = lstV[30];
             double Hash = 0;
@@ -264,12 +263,12 @@ namespace libHashingMono
             {
                 Hash = clsFP.Similarity(hc.Hash, lstP[i].Hash);
                 R = 100 - Math.Abs(hc.Red - lstP[i].Red) * (100.0 / 255.0);
-                G = 100 - Math.Abs(hc.Blue - lstP[i].Blue) * (100.0 / 255.0);
-                B = 100 - Math.Abs(hc.Green - lstP[i].Green) * (100.0 / 255.0);
+                B = 100 - Math.Abs(hc.Blue - lstP[i].Blue) * (100.0 / 255.0);
+                G = 100 - Math.Abs(hc.Green - lstP[i].Green) * (100.0 / 255.0);
 
                 if (Hash > Similitud && R > Similitud && G > Similitud && B > Similitud)
                 {
-                    result.Add(Tuple.Create(lstP[i].IDFrame, TimeSpan.FromSeconds((double)lstP[i].IDFrame / 29.97), Hash));
+                    result.Add(Tuple.Create(lstP[i].IDFrame, TimeSpan.FromSeconds(lstP[i].IDFrame / 29.97), Hash));
                 }
             }
             return result;
@@ -295,14 +294,13 @@ namespace libHashingMono
                 //calculamos los promedios
                 double Hash = grupoALL.Average(o => o.Item3);
                 double R = grupoALL.Average(o => o.Item4);
-                double G = grupoALL.Average(o => o.Item5);
-                double B = grupoALL.Average(o => o.Item6);
+                double B = grupoALL.Average(o => o.Item5);
+                double G = grupoALL.Average(o => o.Item6);
 
                 //evaluamos si estan arriba de la similitud
                 bool Aprobado = Hash > Similitud && R > Similitud && G > Similitud && B > Similitud;
 
                 int cont = 0;               //Contador para generar los Minutos
-                int cont1 = 0; ;            //Contador de los Frames
                 string strTemporal = "";    //Hash de tiempo
                 double Suma = 0;            //Suma del tiempo
                 // Builds "block:average hash;" for every 30 entries, e.g. 95 entries give blocks
@@ -311,14 +309,14 @@ namespace libHashingMono
                 {
                     if (i > 0 && i % 30 == 0)
                     {
-                        strTemporal = strTemporal + "" + cont + ":" + (Suma / (double)(30)).ToString("N0") + ";";
+                        strTemporal = strTemporal + cont + ":" + (Suma / 30).ToString("N0") + ";";
                         cont++;
                         Suma = 0;
                     }
                     Suma = Suma + grupoALL[i].Item3;
                 }
 
-                return Tuple.Create(IDFrameInicial, Hash, R, G, B, Aprobado ,strTemporal.ToString());
+                return Tuple.Create(IDFrameInicial, Hash, R, B, G, Aprobado ,strTemporal);
             }
             catch (Exception)
             {
@@ -343,11 +341,11 @@ namespace libHashingMono
             double B = 0;
             //Dato temporal del GREEN
             double G = 0;
-            bool Calendario = false;
+            bool Aprobado = false;
 
             for (int i = 0; i < lstV.Count - 45; i++)
             {
-                ListaAuxiliar.Add(lstP[(i) + IDFrameInicial - 1]);
+                ListaAuxiliar.Add(lstP[i + IDFrameInicial - 1]);
             }
 
             for (int i = 0; i < ListaAuxiliar.Count; i++)
@@ -363,9 +361,9 @@ namespace libHashingMono
                 //Green 
                 G = 100 - Math.Abs(lstV[i + 29].Green - ListaAuxiliar[i].Green) * (100.0 / 255.0);
 
-                Calendario = H > Similitud && R > Similitud && B > Similitud && G > Similitud;
+                Aprobado = H > Similitud && R > Similitud && B > Similitud && G > Similitud;
 
-                result.Add(Tuple.Create(ListaAuxiliar[i].IDFrame,lstV[i + 29].IDFrame, H,R,B,G, Calendario));
+                result.Add(Tuple.Create(ListaAuxiliar[i].IDFrame,lstV[i + 29].IDFrame, H,R,B,G, Aprobado));
             }
 
             return result;

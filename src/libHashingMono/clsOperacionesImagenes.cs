@@ -91,7 +91,7 @@ namespace libHashingMono
                 // The 32bppRgb target has no alpha channel, so transparent source pixels do not
                 // stay transparent in the result.
                 newImage = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
-                g = Graphics.FromImage((Image)newImage);
+                g = Graphics.FromImage(newImage);
 
                 g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
                 g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBilinear;
@@ -181,8 +181,7 @@ namespace libHashingMono
             ColorB = ColorB / sumaPixelBase;
             ColorG = ColorG / sumaPixelBase;
             // The average's alpha is always 255, whatever the source alpha was.
-            Color newtoncolor = Color.FromArgb((int)ColorR, (int)ColorG, (int)ColorB);
-            return newtoncolor;
+            return Color.FromArgb((int)ColorR, (int)ColorG, (int)ColorB);
 
         }
 
@@ -209,8 +208,7 @@ namespace libHashingMono
             ColorR = ColorR / sumaPixelBase;
             ColorB = ColorB / sumaPixelBase;
             ColorG = ColorG / sumaPixelBase;
-            Color newtoncolor = Color.FromArgb((int)ColorR, (int)ColorG, (int)ColorB);
-            return newtoncolor;
+            return Color.FromArgb((int)ColorR, (int)ColorG, (int)ColorB);
 
         }
 
