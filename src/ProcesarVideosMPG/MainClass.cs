@@ -207,16 +207,15 @@ namespace ProcesarVideosMPG
                 // picked up by later steps.
                 List<clsS3Item> S3Archivos = clsS3Item.GetFilesOnCloud(strPais);
                 List<clsS3Item> S3VersionesListaMPG = S3Archivos.Where(o => (o.Extension == ".mpg" || o.Extension == ".MPG")).ToList();
-                List<clsS3Item> S3VersionesListaHuellas = S3Archivos.Where(o => (o.Extension == ".mp4")).ToList();
-                List<clsS3Item> S3VersionesListaHuellas2 = S3Archivos.Where(o => (o.Extension == ".jpg")).ToList();
+                List<clsS3Item> S3VersionesListaMP4 = S3Archivos.Where(o => (o.Extension == ".mp4")).ToList();
                 //calculamos la diferencia
                 List<clsS3Item> S3VersionesListaNoConsolidad = new List<clsS3Item>();
                 // Unlike ProcesarPendientes, an MPG counts as unprocessed here when no .mp4 with
-                // the same IDVersion exists. The .jpg list is not used in this comparison.
+                // the same IDVersion exists.
                 foreach (var item in S3VersionesListaMPG)
                 {
-                    var waso = S3VersionesListaHuellas.Where(o => o.IDVersion == item.IDVersion).FirstOrDefault();
-                    if (waso == null)
+                    var MP4Existente = S3VersionesListaMP4.Where(o => o.IDVersion == item.IDVersion).FirstOrDefault();
+                    if (MP4Existente == null)
                     {
                         S3VersionesListaNoConsolidad.Add(item);
                     }
@@ -648,7 +647,7 @@ namespace ProcesarVideosMPG
             {
                 // The frame files are named with the "img" prefix in DirImagenes. Later steps
                 // count every file in that folder as a frame.
-                string ComandoOutput = clsFFMPEG.ExtraerImagenes(ArchivoMPG, DirImagenes, "img", "ffmpeg", out Transcurrido);
+                clsFFMPEG.ExtraerImagenes(ArchivoMPG, DirImagenes, "img", "ffmpeg", out Transcurrido);
                 return true;
             }
             catch (Exception ex)
@@ -663,11 +662,8 @@ namespace ProcesarVideosMPG
         {
 
             Error = "OK";
-            double Transcurrido = 0;
             try
             {
-                Stopwatch ZW = new Stopwatch();
-                ZW.Start();
                 List<clsFileHash> Hashes = clsPHash.GetpHashesParallel(DirImagenes, out Error);
 
                 // pHash output is complete only with exactly one hash per file in the frame
@@ -678,9 +674,8 @@ namespace ProcesarVideosMPG
 
                 // The CSV is written even when the hashes are incomplete. Callers decide from the
                 // return value whether the file is used.
-                string FileCSV = clsHashColorOperations.ListToCSV(Hashes, 99);
+                string FileCSV = clsHashColorOperations.ListToCSV(Hashes, (int)TiposCorte.pHash);
                 File.WriteAllText(ArchivoHuellas, FileCSV);
-                Transcurrido = ZW.Elapsed.TotalSeconds;
 
                 // The out parameter was overwritten by the library call above. A non-empty message
                 // from it means failure even when the counts match.
@@ -714,12 +709,9 @@ namespace ProcesarVideosMPG
         private static bool Paso_CrearHuellasColor(string DirImagenes, string ArchivoHuellasColor, out string Error)
         {
             Error = "OK";
-            double Transcurrido = 0;
 
             try
             {
-                Stopwatch ZW = new Stopwatch();
-                ZW.Start();
                 int CantidadImagenes = Directory.GetFiles(DirImagenes).Length;
                 // Counted before hashing, so the completeness check compares against the frames
                 // present at the start.
@@ -730,7 +722,6 @@ namespace ProcesarVideosMPG
                 bool HashesCompletas = ((Hashes.Count / 6) >= (CantidadImagenes - 1));
                 string FileCSV = clsHashColorOperations.ListToCSV(Hashes);
                 File.WriteAllText(ArchivoHuellasColor, FileCSV);
-                Transcurrido = ZW.Elapsed.TotalSeconds;
 
                 if (!HashesCompletas)
                 {
@@ -753,10 +744,9 @@ namespace ProcesarVideosMPG
             try
             {
                 // ffmpeg is called by name, so it must be on the PATH.
-                string ComandoOutput = clsFFMPEG.ConvertirArchivoMP4(ArchivoMPG, ArchivoMP4, "ffmpeg", out Transcurrido, 2, 22);
+                clsFFMPEG.ConvertirArchivoMP4(ArchivoMPG, ArchivoMP4, "ffmpeg", out Transcurrido, 2, 22);
                 // Success is decided by the file existing after ffmpeg returns, not by its output
                 // text.
-                FileInfo fiSalida = new FileInfo(ArchivoMP4);
                 if (File.Exists(ArchivoMP4))
                 {
                     return true;
@@ -841,22 +831,18 @@ namespace ProcesarVideosMPG
         {
             double Tiempo = 0;
             Error = "";
-            Stopwatch ZW = new Stopwatch();
-            ZW.Start();
             try
             {
 
                 // The upload result text is returned as the message. True only means no exception
                 // was thrown.
                 string ComandoOutput = clsAWSS3.UploadFile(ArchivoMP4, "videoteca.example", "videoteca/" + Pais, out Tiempo);
-                Tiempo = ZW.Elapsed.TotalSeconds;
                 Error = ComandoOutput;
 
                 return true;
             }
             catch (Exception ex)
             {
-                Tiempo = ZW.Elapsed.TotalSeconds;
                 Error = ex.Message;
 
                 return false;
@@ -867,20 +853,16 @@ namespace ProcesarVideosMPG
         {
             double Tiempo = 0;
             Error = "";
-            Stopwatch ZW = new Stopwatch();
-            ZW.Start();
             try
             {
 
                 string ComandoOutput = clsAWSS3.UploadFile(ArchivoThumb, "videoteca.example", "videoteca/" + Pais, out Tiempo);
-                Tiempo = ZW.Elapsed.TotalSeconds;
                 Error = ComandoOutput;
 
                 return true;
             }
             catch (Exception ex)
             {
-                Tiempo = ZW.Elapsed.TotalSeconds;
                 Error = ex.Message;
 
                 return false;
@@ -921,22 +903,20 @@ namespace ProcesarVideosMPG
         }
 
         /// <summary>
-        /// Despite the name, returns MPGs that lack only an MP4 with the same IDVersion. The .jpg
-        /// list is not compared.
+        /// Despite the name, returns MPGs that lack only an MP4 with the same IDVersion.
         /// </summary>
         public static List<clsS3Item> VersionesQueNoEstanNiEnMP4NiHuellas(int IDPais, string strPais)
         {
             Console.WriteLine("Recopilando lista de archivos del server...");
             List<clsS3Item> S3Archivos = clsS3Item.GetFilesOnCloud(strPais);
             List<clsS3Item> S3VersionesListaMPG = S3Archivos.Where(o => (o.Extension == ".mpg" || o.Extension == ".MPG")).ToList();
-            List<clsS3Item> S3VersionesListaMPG4 = S3Archivos.Where(o => (o.Extension == ".mp4")).ToList();
-            List<clsS3Item> S3VersionesListaHuellas = S3Archivos.Where(o => (o.Extension == ".jpg")).ToList();
+            List<clsS3Item> S3VersionesListaMP4 = S3Archivos.Where(o => (o.Extension == ".mp4")).ToList();
             List<clsS3Item> MiResponse = new List<clsS3Item>();
 
             foreach (var item in S3VersionesListaMPG)
             {
-                var waso = S3VersionesListaMPG4.Where(o => o.IDVersion == item.IDVersion).FirstOrDefault();
-                if (waso == null)
+                var MP4Existente = S3VersionesListaMP4.Where(o => o.IDVersion == item.IDVersion).FirstOrDefault();
+                if (MP4Existente == null)
                 {
                     MiResponse.Add(item);
                 }
@@ -952,7 +932,6 @@ namespace ProcesarVideosMPG
             Console.WriteLine("Recopilando datos de archivos MPG que no tienen huellas...");
             List<clsS3Item> S3Archivos = clsS3Item.GetFilesOnCloud(strPais);
             List<clsS3Item> S3VersionesListaMPG = S3Archivos.Where(o => (o.Extension == ".mpg" || o.Extension == ".MPG")).ToList();
-            List<clsS3Item> S3VersionesListaMPG4 = S3Archivos.Where(o => (o.Extension == ".mp4")).ToList();
             List<long> S3VersionesListaHuellasIDVersion = clsS3Item.get_IDVersionesOnS3(IDPais);
 
             List<clsS3Item> MiResponse = new List<clsS3Item>();
@@ -961,8 +940,8 @@ namespace ProcesarVideosMPG
             {
                 // Zero, the default for long, stands for "not found". A listed ID of 0 would
                 // therefore count as having no fingerprints.
-                var waso = S3VersionesListaHuellasIDVersion.Where(o => o == Convert.ToInt64(item.IDVersion)).FirstOrDefault();
-                if (waso == default(long))
+                var IDConHuellas = S3VersionesListaHuellasIDVersion.Where(o => o == Convert.ToInt64(item.IDVersion)).FirstOrDefault();
+                if (IDConHuellas == default(long))
                 {
                     MiResponse.Add(item);
                     item.URL = "http://videoteca.example/videoteca/" + strPais + "/" + item.NombreArchivo;
@@ -984,7 +963,6 @@ namespace ProcesarVideosMPG
             Console.WriteLine("Recopilando datos para procesar pendientes para " + strPais);
             List<clsS3Item> S3Archivos = clsS3Item.GetFilesOnCloud(strPais);
             List<clsS3Item> S3VersionesListaMPG = S3Archivos.Where(o => (o.Extension == ".mpg" || o.Extension == ".MPG")).ToList();
-            List<clsS3Item> S3VersionesListaMPG4 = S3Archivos.Where(o => (o.Extension == ".mp4")).ToList();
             List<long> S3VersionesListaHuellasIDVersion = clsS3Item.get_IDVersionesOnS3(IDPais);
 
             List<clsS3Item> MiResponse = new List<clsS3Item>();
@@ -994,8 +972,8 @@ namespace ProcesarVideosMPG
                 // An MPG counts as pending when its numeric IDVersion is not in the list returned
                 // for this country. Its URL is filled in here because ProcesarItem downloads from
                 // it.
-                var waso = S3VersionesListaHuellasIDVersion.Where(o => o == Convert.ToInt64(item.IDVersion)).FirstOrDefault();
-                if (waso == default(long))
+                var IDConHuellas = S3VersionesListaHuellasIDVersion.Where(o => o == Convert.ToInt64(item.IDVersion)).FirstOrDefault();
+                if (IDConHuellas == default(long))
                 {
                     MiResponse.Add(item);
                     item.URL = "http://videoteca.example/videoteca/" + strPais + "/" + item.NombreArchivo;
@@ -1024,12 +1002,12 @@ namespace ProcesarVideosMPG
                     if (!string.IsNullOrEmpty(MiError))
                     {
                         ListadoErrores.Add(MiError);
-                        double belch = 0;
+                        double Tiempo = 0;
 
                         // The target is built from the file name only, so MPGs from different
                         // countries share one trash folder.
                         string sTargetD = "/trash/mpgs/" + item.NombreArchivo;
-                        clsAWSS3.MoveFile(item.Key,"videoteca.example", sTargetD, out belch);
+                        clsAWSS3.MoveFile(item.Key,"videoteca.example", sTargetD, out Tiempo);
 
                     }
                 }
@@ -1223,14 +1201,13 @@ namespace ProcesarVideosMPG
 
         /// <summary>
         /// Checks only the first file the directory returns, and accepts it when its height is
-        /// exactly 480 pixels, whatever the width. An empty directory returns false and leaves
-        /// Tamano null.
+        /// exactly 480 pixels, whatever the width. An empty directory returns false with Tamano
+        /// 0x0.
         /// </summary>
         private static bool esTamanoOK(string DirectorioImagenes, out Tuple<int, int> Tamano)
         {
             // With no frames the size is reported as 0x0.
             Tamano = Tuple.Create(0, 0);
-            bool esOK = false;
             string[] Archivos = Directory.GetFiles(DirectorioImagenes);
             if (Archivos.Length > 0)
             {
@@ -1244,7 +1221,7 @@ namespace ProcesarVideosMPG
                     return false;
             }
             else
-                return esOK;
+                return false;
         }
 
         public static void WriteToLog(string Message)

@@ -31,9 +31,9 @@ namespace ProcesarVideosMPG
         public static List<clsS3Item> GetFilesOnCloud(string Pais, ref string ArchivoListaVideos)
         {
             string resultado;
-            using (System.Net.WebClient Clientes = new System.Net.WebClient())
+            using (System.Net.WebClient Cliente = new System.Net.WebClient())
             {
-                resultado = Clientes.DownloadString("http://videolist-a.example/api/S3Items/" + Pais);
+                resultado = Cliente.DownloadString("http://videolist-a.example/api/S3Items/" + Pais);
             }
             File.WriteAllText(ArchivoListaVideos, resultado);
             clsS3Item[] items = Newtonsoft.Json.JsonConvert.DeserializeObject<clsS3Item[]>(resultado);
@@ -64,9 +64,9 @@ namespace ProcesarVideosMPG
             try
             {
                 string resultado;
-                using (System.Net.WebClient Clientes = new System.Net.WebClient())
+                using (System.Net.WebClient Cliente = new System.Net.WebClient())
                 {
-                    resultado = Clientes.DownloadString(url);
+                    resultado = Cliente.DownloadString(url);
                 }
                 clsS3Item[] items = Newtonsoft.Json.JsonConvert.DeserializeObject<clsS3Item[]>(resultado);
                 List<clsS3Item> items2 = new List<clsS3Item>();
@@ -103,10 +103,10 @@ namespace ProcesarVideosMPG
             List<long> ListadoIDVersiones = new List<long>();
             try
             {
-                string url = string.Format("http://monitor.example/registrosmonitoreo/get_IDVersionesOnS3?IDPais=" + IDPais);
-                using (System.Net.WebClient Clientes = new System.Net.WebClient())
+                string url = "http://monitor.example/registrosmonitoreo/get_IDVersionesOnS3?IDPais=" + IDPais;
+                using (System.Net.WebClient Cliente = new System.Net.WebClient())
                 {
-                    resultado = Clientes.DownloadString(url);
+                    resultado = Cliente.DownloadString(url);
                 }
                 {
                     long ii = 0;
@@ -140,10 +140,10 @@ namespace ProcesarVideosMPG
             List<long> ListadoIDVersiones = new List<long>();
             try
             {
-                string url = string.Format("http://monitor.example/registrosmonitoreo/get_IDVersionesOnS3_Incomplete?IDPais=" + IDPais);
-                using (System.Net.WebClient Clientes = new System.Net.WebClient())
+                string url = "http://monitor.example/registrosmonitoreo/get_IDVersionesOnS3_Incomplete?IDPais=" + IDPais;
+                using (System.Net.WebClient Cliente = new System.Net.WebClient())
                 {
-                    resultado = Clientes.DownloadString(url);
+                    resultado = Cliente.DownloadString(url);
                 }
                 {
                     long ii = 0;
