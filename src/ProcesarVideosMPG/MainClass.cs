@@ -836,8 +836,7 @@ namespace ProcesarVideosMPG
 
                 // The upload result text is returned as the message. True only means no exception
                 // was thrown.
-                string ComandoOutput = clsAWSS3.UploadFile(ArchivoMP4, "videoteca.example", "videoteca/" + Pais, out Tiempo);
-                Error = ComandoOutput;
+                Error = clsAWSS3.UploadFile(ArchivoMP4, "videoteca.example", "videoteca/" + Pais, out Tiempo);
 
                 return true;
             }
@@ -856,8 +855,7 @@ namespace ProcesarVideosMPG
             try
             {
 
-                string ComandoOutput = clsAWSS3.UploadFile(ArchivoThumb, "videoteca.example", "videoteca/" + Pais, out Tiempo);
-                Error = ComandoOutput;
+                Error = clsAWSS3.UploadFile(ArchivoThumb, "videoteca.example", "videoteca/" + Pais, out Tiempo);
 
                 return true;
             }
